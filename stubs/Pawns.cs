@@ -581,6 +581,7 @@ namespace RimWorld
 
         public void ConnectTo(Pawn mechanitor)
         {
+            overseer?.mechanitor?.AssignPawnControlGroup(null, Parent);
             overseer = mechanitor;
             feralCountdown = false;
             mechanitor.mechanitor.AssignPawnControlGroup(mechanitor.mechanitor.controlGroups[0], Parent);
