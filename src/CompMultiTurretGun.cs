@@ -249,8 +249,8 @@ public class CompMultiTurretGun : ThingComp, IAttackTargetSearcher
                     if (turretProps is not null)
                     {
                         // For example, a warmupTime of 1.5 seconds becomes 90 ticks at 60 ticks
-                        // per second.
-                        unit.warmupTicksLeft = turretProps.warmupTime.SecondsToTicks();
+                        // per second; a warmup of 0 still takes one tick, so the unit fires.
+                        unit.warmupTicksLeft = Mathf.Max(1, turretProps.warmupTime.SecondsToTicks());
                     }
                 }
             }

@@ -479,8 +479,6 @@ namespace Verse.AI
             curStateDef = stateDef;
             return true;
         }
-
-        public void RecoverFromState() => curStateDef = null;
     }
 
     public interface IAttackTarget { Thing Thing { get; } }
@@ -528,7 +526,6 @@ namespace RimWorld
         public MechanitorControlGroup(Pawn_MechanitorTracker tracker) { this.tracker = tracker; }
 
         public MechWorkModeDef WorkMode => workMode;
-        public void SetWorkMode(MechWorkModeDef mode) => workMode = mode;
 
         public void ExposeData()
         {
@@ -553,8 +550,6 @@ namespace RimWorld
             };
         }
 
-        public List<Pawn> ControlledPawns => controlGroups.SelectMany(g => g.mechs).ToList();
-
         public MechanitorControlGroup GetControlGroup(Pawn mech) => controlGroups.FirstOrDefault(g => g.mechs.Contains(mech));
 
         public void AssignPawnControlGroup(MechanitorControlGroup group, Pawn mech)
@@ -577,7 +572,6 @@ namespace RimWorld
         public CompProperties_OverseerSubject Props => (CompProperties_OverseerSubject)props;
         public Pawn Parent => (Pawn)parent;
         public Pawn Overseer => overseer;
-        public bool FeralCountdownActive => feralCountdown;
 
         public void ConnectTo(Pawn mechanitor)
         {

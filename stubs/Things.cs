@@ -46,9 +46,6 @@ namespace Verse
         private byte rotInt;
         public Rot4(int rot) { rotInt = (byte)(((rot % 4) + 4) % 4); }
         public static Rot4 North => new Rot4(0);
-        public static Rot4 East => new Rot4(1);
-        public static Rot4 South => new Rot4(2);
-        public static Rot4 West => new Rot4(3);
         public int AsInt => rotInt;
         public float AsAngle => rotInt * 90f;
         public static bool operator ==(Rot4 a, Rot4 b) => a.rotInt == b.rotInt;

@@ -265,7 +265,6 @@ namespace Verse
         public virtual Vector2 InitialSize => new Vector2(500f, 500f);
 
         public virtual void PreOpen() { }
-        public virtual void PostOpen() { }
         public virtual void PreClose() { }
         public abstract void DoWindowContents(Rect inRect);
 
@@ -276,7 +275,6 @@ namespace Verse
     {
         private readonly List<Window> windows = new List<Window>();
         public IEnumerable<Window> Windows => windows;
-        public bool IsOpen(Window w) => windows.Contains(w);
 
         public void Add(Window window)
         {
@@ -284,7 +282,6 @@ namespace Verse
             Vector2 size = window.InitialSize;
             window.windowRect = new Rect((UI.screenWidth - size.x) / 2f, (UI.screenHeight - size.y) / 2f, size.x, size.y);
             windows.Add(window);
-            window.PostOpen();
         }
 
         public bool TryRemove(Window window)
@@ -410,10 +407,8 @@ namespace Verse
     public class Selector
     {
         private readonly List<object> selected = new List<object>();
-        public List<object> SelectedObjects => selected;
         public Thing SingleSelectedThing => selected.Count == 1 ? selected[0] as Thing : null;
         public void Select(object obj) { if (!selected.Contains(obj)) selected.Add(obj); }
-        public void ClearSelection() => selected.Clear();
     }
 
     public class Message

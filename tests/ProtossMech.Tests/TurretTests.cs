@@ -65,6 +65,16 @@ namespace ProtossMech.Tests
         }
 
         [Fact]
+        public void AZeroWarmupTurretFiresOnTheNextTick()
+        {
+            var (_, _, enemy) = Setup(18);
+            Host.Tick(1);
+            Assert.Equal(80f, enemy.health.HitPoints);
+            Host.Tick(59);
+            Assert.Equal(60f, enemy.health.HitPoints);
+        }
+
+        [Fact]
         public void AutoTargetIsDroppedOutOfRangeButAForcedOneIsKept()
         {
             var (purifier, turrets, enemy) = Setup(28);
