@@ -92,6 +92,15 @@ namespace ProtossMech.Tests
             again.verb.TryStartCastOn(dead);
             Assert.False(again.OnCooldown);
 
+            var area = new Ability(sentry, new AbilityDef
+            {
+                verbProperties = new VerbProperties { verbClass = typeof(Verb_ApplyHediff), range = 3f },
+                modExtensions = new() { new AbilityExtension_ApplyHediff { hediffDefNames = new() { "PMP_Virtue" }, applyToAllInRadius = true } }
+            });
+            area.verb.TryStartCastOn(sentry);
+            Assert.True(Has(sentry, "PMP_Virtue") && Has(ally, "PMP_Virtue"));
+            Assert.False(Has(Host.Spawn("Colonist", Faction.OfPlayer, 30, 30), "PMP_Virtue"));
+
             var bare = new Ability(sentry, new AbilityDef { verbProperties = new VerbProperties { verbClass = typeof(Verb_ApplyHediff) } });
             bare.verb.TryStartCastOn(ally);
             Assert.False(bare.OnCooldown);
