@@ -16,7 +16,7 @@ namespace Verse
         public List<DefModExtension> modExtensions;
         public ModContentPack modContentPack;
 
-        public string LabelCap => string.IsNullOrEmpty(label) ? defName : char.ToUpperInvariant(label[0]) + label.Substring(1);
+        public string LabelCap => string.IsNullOrEmpty(label) ? defName : label.CapitalizeFirst();
 
         public T GetModExtension<T>() where T : DefModExtension => modExtensions?.OfType<T>().FirstOrDefault();
 

@@ -218,9 +218,10 @@ namespace Verse
             pack.LoadAssemblies();
             DirectXmlLoader.LoadDefs(pack);
             LanguageDatabase.LoadKeyed(Path.Combine(folder, "Languages", "English", "Keyed"));
-            foreach (Type t in pack.assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsSubclassOf(typeof(Mod)) && !t.IsAbstract))
+            List<Type> modTypes = pack.assemblies.SelectMany(a => a.GetTypes()).ToList();
+            foreach (Type t in modTypes.Where(t => t.IsSubclassOf(typeof(Mod)) && !t.IsAbstract))
                 runningModClasses.Add((Mod)Activator.CreateInstance(t, pack));
-            foreach (Type t in pack.assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsDefined(typeof(StaticConstructorOnStartup), false)))
+            foreach (Type t in modTypes.Where(t => t.IsDefined(typeof(StaticConstructorOnStartup), false)))
                 RuntimeHelpers.RunClassConstructor(t.TypeHandle);
             Log.Message($"Loaded mod {pack.Name}: {pack.assemblies.Count} assemblies, {runningModClasses.Count} mod classes.");
             return pack;

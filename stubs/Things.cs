@@ -152,7 +152,7 @@ namespace Verse
         public virtual Vector3 DrawPos => positionInt.ToVector3Shifted();
         public Graphic Graphic => def.graphicData?.Graphic;
         public virtual string LabelCap => def.LabelCap;
-        public int MaxHitPoints => def.statBases?.Any(s => s.stat == StatDefOf.MaxHitPoints) == true ? (int)this.GetStatValue(StatDefOf.MaxHitPoints) : 100;
+        public int MaxHitPoints => (int)this.GetStatValue(StatDefOf.MaxHitPoints);
 
         public virtual void SetFaction(Faction newFaction) => factionInt = newFaction;
 
@@ -605,6 +605,7 @@ namespace Verse
     public static class GenExtensions
     {
         public static bool NullOrEmpty(this string s) => string.IsNullOrEmpty(s);
+        public static string CapitalizeFirst(this string s) => string.IsNullOrEmpty(s) ? s : char.ToUpperInvariant(s[0]) + s.Substring(1);
         public static bool NullOrEmpty<T>(this List<T> list) => list == null || list.Count == 0;
         public static bool Any<T>(this List<T> list, Func<T, bool> predicate) => Enumerable.Any(list, predicate);
         public static T FirstOrDefault<T>(this List<T> list, Func<T, bool> predicate) => Enumerable.FirstOrDefault(list, predicate);
@@ -664,10 +665,12 @@ namespace RimWorld
 
 namespace RimWorld.Planet
 {
+    using Verse;
+
     public class MapParent
     {
         public string label;
-        public string LabelCap => string.IsNullOrEmpty(label) ? label : char.ToUpperInvariant(label[0]) + label.Substring(1);
+        public string LabelCap => label.CapitalizeFirst();
     }
 
     public struct PlanetTile
