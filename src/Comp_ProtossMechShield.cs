@@ -197,8 +197,9 @@ namespace ProtossMech
         }
 
         /// <summary>
-        /// Only dictionary entries set to true pass. Any hediff with no entry is blocked while the
-        /// shield has energy.
+        /// Only dictionary entries set to true pass. A hediff with no entry passes when it is on the
+        /// default whitelist, as the filter window shows it; any other is blocked while the shield
+        /// has energy.
         /// </summary>
         public bool IsHediffAllowed(HediffDef def)
         {
@@ -210,7 +211,7 @@ namespace ProtossMech
                 return isAllowed;
             }
 
-            return false;
+            return ProtossMechMain.DefaultAllowedHediffs.Contains(def.defName);
         }
 
         /// <summary>

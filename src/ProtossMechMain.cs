@@ -161,7 +161,7 @@ namespace ProtossMech
             }
 
             // Default whitelist entries are written as true on every draw. This puts them in the
-            // dictionary that IsHediffAllowed reads, which checks nothing else.
+            // dictionary that IsHediffAllowed reads first.
             foreach (var def in DefaultAllowedHediffs)
             {
                 Settings.hediffAllowDict[def] = true;

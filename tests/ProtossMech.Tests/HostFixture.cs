@@ -32,7 +32,12 @@ namespace ProtossMech.Tests
         public static ModContentPack Pack;
         public static Map Map;
 
-        public static Map NewGame() => Map = Current.StartNewGame(60);
+        /// <summary>Starts a game as on a fresh install: the mod's settings hold no hediff entries.</summary>
+        public static Map NewGame()
+        {
+            ProtossMechMain.Settings.hediffAllowDict.Clear();
+            return Map = Current.StartNewGame(60);
+        }
 
         public static Pawn Spawn(string kind, Faction faction, int x, int z) =>
             (Pawn)GenSpawn.Spawn(PawnGenerator.GeneratePawn(DefDatabase<PawnKindDef>.GetNamed(kind), faction), new IntVec3(x, 0, z), Map);

@@ -13,7 +13,6 @@ namespace ProtossMech.Tests
         private static Pawn Sentry()
         {
             Host.NewGame();
-            foreach (string h in new[] { "PMP_Virtue", "PMP_ShieldLink" }) ProtossMechMain.Settings.hediffAllowDict[h] = true;
             return Host.Spawn("PMP_Sentry", Faction.OfPlayer, 20, 20);
         }
 

@@ -13,7 +13,6 @@ namespace ProtossMech.Tests
         public void ASavedGameComesBackWithEveryCompsState()
         {
             Host.NewGame();
-            ProtossMechMain.Settings.hediffAllowDict["PMP_HelperAssist"] = true;
             Pawn mechanitor = Host.Mechanitor(5, 5);
             Pawn sentry = Host.Spawn("PMP_Sentry", Faction.OfPlayer, 6, 5);
             sentry.GetComp<CompOverseerSubject>().ConnectTo(mechanitor);

@@ -22,9 +22,10 @@ namespace ProtossMech.Tests
             Assert.Equal(70f, shield.Energy);
             Assert.Equal(100f, mech.health.HitPoints);
 
-            ProtossMechMain.Settings.hediffAllowDict.Remove("Flu");
             mech.health.AddHediff(Make("Flu", mech));
             Assert.False(mech.health.hediffSet.HasHediff(HediffDef.Named("Flu")));
+            mech.health.AddHediff(Make("PMP_Virtue", mech));
+            Assert.True(mech.health.hediffSet.HasHediff(HediffDef.Named("PMP_Virtue")));
 
             Find.Selector.Select(mech);
             string[] labels = Host.Frame();
@@ -44,7 +45,6 @@ namespace ProtossMech.Tests
             mech.TakeDamage(new DamageInfo(DamageDefOf.Blunt, 25f));
             Assert.Equal(75f, mech.health.HitPoints);
 
-            ProtossMechMain.Settings.hediffAllowDict.Remove("Flu");
             mech.health.AddHediff(HediffDef.Named("Flu"));
             Assert.True(mech.health.hediffSet.HasHediff(HediffDef.Named("Flu")));
         }
