@@ -114,7 +114,9 @@ namespace ProtossMech
                     // Integer division rounds down, so 25 becomes 12.
                     secondary.Initialize(Props.secondaryExplosionDelayTicks, Props.explosionRadius, Props.explosionDamageType, Props.pawnDamageAmount / 2, Props.buildingDamageAmount / 2, parent);
                 }
-                // The saved position is used because the parent is destroyed right after.
+                // The saved position is used because the parent is destroyed right after. The
+                // manager takes the parent's faction, which outlives the parent in a save.
+                manager.SetFaction(parent.Faction);
                 GenSpawn.Spawn(manager, position, targetMap);
             }
             parent.Destroy();

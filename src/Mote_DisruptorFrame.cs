@@ -37,13 +37,5 @@ namespace ProtossMech
                 exactRotation += rotationRate;
             }
         }
-
-        public override void ExposeData()
-        {
-            base.ExposeData();
-            // Saved as a reference only; the pawn itself must be saved elsewhere to resolve on
-            // load.
-            Scribe_References.Look(ref parentPawn, "parentPawn");
-        }
     }
 }

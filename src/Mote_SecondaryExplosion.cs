@@ -46,7 +46,8 @@ public class CompSecondaryExplosion : ThingComp
         Scribe_Defs.Look(ref damType, "damType");
         Scribe_Values.Look(ref pawnDamageAmount, "pawnDamageAmount", 0);
         Scribe_Values.Look(ref buildingDamageAmount, "buildingDamageAmount", 0);
-        // Saved as a reference, so after loading it resolves to the same thing on the map.
+        // Saved as a reference; the instigator is destroyed right after spawning this, so after a
+        // load it is null and the parent, which carries its faction, stands in for it.
         Scribe_References.Look(ref instigator, "instigator");
     }
 
@@ -65,7 +66,7 @@ public class CompSecondaryExplosion : ThingComp
                 parent.Map,
                 2.0f * explosionRadius,
                 damType,
-                instigator,
+                instigator ?? parent,
                 pawnDamageAmount,
                 buildingDamageAmount,
                 damType.soundExplosion

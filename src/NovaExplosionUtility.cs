@@ -29,7 +29,7 @@ namespace ProtossMech
             if (map == null) return;
 
             // 一次性获取范围内所有物体，然后在内存中分类，比多次循环效率高
-            var surroundingThings = GenRadial.RadialDistinctThingsAround(center, map, radius, false);
+            var surroundingThings = GenRadial.RadialDistinctThingsAround(center, map, radius, true);
             // Targets are gathered into their own list before any damage is dealt, so things
             // destroyed by TakeDamage do not alter the enumeration in progress.
             List<Thing> toHit = new List<Thing>();

@@ -18,7 +18,7 @@ namespace ProtossMech.Tests
         {
             Host.NewGame();
             Pawn disruptor = Host.Spawn("PMP_Disruptor", Faction.OfPlayer, 10, 10);
-            Pawn enemy = Host.Spawn("Colonist", Faction.OfMechanoids, 21, 11);
+            Pawn enemy = Host.Spawn("Colonist", Faction.OfMechanoids, 20, 10);
             Pawn friend = Host.Spawn("Colonist", Faction.OfPlayer, 19, 11);
             Assert.True(Host.Ability(disruptor, "PMP_SpawnPurificationNova").verb.TryStartCastOn(new IntVec3(20, 0, 10)));
             Pawn nova = Host.Map.mapPawns.AllPawns.Single(p => p.IsPurificationNova());

@@ -26,12 +26,7 @@ namespace ProtossMech.Tests
             purifier.GetComp<PurifierReconstruct>().RecordRevival();
             Host.Tick(100);
 
-            string path = Path.Combine(HostFixture.ConfigDir, "save.xml");
-            GameDataSaveLoader.SaveGame(path);
-            GameDataSaveLoader.LoadGame(path);
-            Host.Map = Find.CurrentMap;
-            Pawn Loaded(Pawn p) => Host.Map.mapPawns.AllPawns.Single(x => x.thingIDNumber == p.thingIDNumber);
-
+            Reload();
             Pawn mechanitor2 = Loaded(mechanitor), sentry2 = Loaded(sentry), disruptor2 = Loaded(disruptor), purifier2 = Loaded(purifier), enemy2 = Loaded(enemy), nova2 = Loaded(nova);
             Assert.NotSame(purifier, purifier2);
             Assert.Equal(350, Find.TickManager.TicksGame);
@@ -51,6 +46,32 @@ namespace ProtossMech.Tests
             Assert.True(enemy2.health.HitPoints < before);
             Host.Tick(1);
             Assert.Equal(50.2f, disruptor2.GetComp<ProtossMechShield>().Energy, 3);
+            Assert.Single(Host.Map.listerThings.AllThings.OfType<Mote_DisruptorFrame>());
         }
+
+        [Fact]
+        public void AGameSavedBetweenTheNovasBlastsStillSparesItsSide()
+        {
+            Host.NewGame();
+            Pawn nova = Host.Spawn("PMP_PurificationNova", Faction.OfPlayer, 30, 30);
+            Pawn friend = Host.Spawn("Colonist", Faction.OfPlayer, 31, 31);
+            Pawn enemy = Host.Spawn("Colonist", Faction.OfMechanoids, 29, 30);
+            Host.Tick(nova.GetComp<CompTimedDetonator>().TicksRemaining);
+            Assert.True(nova.Destroyed);
+            Reload();
+            Host.Tick(60);
+            Assert.Equal(100f, Loaded(friend).health.HitPoints);
+            Assert.Equal(25f, Loaded(enemy).health.HitPoints);
+        }
+
+        private static void Reload()
+        {
+            string path = Path.Combine(HostFixture.ConfigDir, "save.xml");
+            GameDataSaveLoader.SaveGame(path);
+            GameDataSaveLoader.LoadGame(path);
+            Host.Map = Find.CurrentMap;
+        }
+
+        private static Pawn Loaded(Pawn p) => Host.Map.mapPawns.AllPawns.Single(x => x.thingIDNumber == p.thingIDNumber);
     }
 }
