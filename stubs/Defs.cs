@@ -98,12 +98,20 @@ namespace Verse
     {
         public string texPath;
         private Graphic graphic;
-        public Graphic Graphic => texPath == null ? null : graphic ??= new Graphic { path = texPath };
+        public Graphic Graphic => texPath == null ? null : graphic ??= new Graphic(texPath);
     }
 
     public class Graphic
     {
         public string path;
+        public Texture2D texture;
+
+        /// <summary>Finds its texture as the host does, which logs an error when it is missing.</summary>
+        public Graphic(string path)
+        {
+            this.path = path;
+            texture = ContentFinder<Texture2D>.Get(path);
+        }
     }
 
     public class ProjectileProperties

@@ -347,7 +347,7 @@ namespace Verse
     public class PawnRenderNodeWorker
     {
         protected virtual Graphic GetGraphic(PawnRenderNode node, PawnDrawParms parms) =>
-            node.props.texPath == null ? null : new Graphic { path = node.props.texPath };
+            node.props.texPath == null ? null : new Graphic(node.props.texPath);
 
         /// <summary>The body's yaw: the pawn's facing as an angle about the up axis.</summary>
         public virtual Quaternion RotationFor(PawnRenderNode node, PawnDrawParms parms) => Quaternion.AngleAxis(parms.facing.AsAngle, Vector3.up);

@@ -38,6 +38,9 @@ namespace ProtossMech.Tests
             Assert.NotNull(DefDatabase<HediffDef>.GetNamed(new CompProperties_PurifierReconstruct().reconstructHediff, false));
             Assert.All(ProtossMechMain.DefaultAllowedHediffs, h => Assert.NotNull(DefDatabase<HediffDef>.GetNamed(h, false)));
             Assert.NotNull(ContentFinder<UnityEngine.Texture2D>.Get("Things/Abilities/Reconstruction", false));
+            var texPaths = Directory.GetFiles(Path.Combine(Host.Pack.RootDir, "Defs"), "*.xml").SelectMany(f => System.Xml.Linq.XDocument.Load(f).Descendants("texPath")).ToList();
+            Assert.NotEmpty(texPaths);
+            Assert.All(texPaths, p => Assert.NotNull(ContentFinder<UnityEngine.Texture2D>.Get(p.Value, false)));
 
             string src = Path.Combine(Host.Pack.RootDir, "src");
             var keys = Directory.GetFiles(src, "*.cs").SelectMany(f => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(f), "\"([A-Za-z_.]+)\"\\s*\\)?\\s*\\.Translate\\(").Select(m => m.Groups[1].Value)).Distinct().ToList();
