@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using RimWorld;
+using Verse.AI;
 
 namespace Verse
 {
@@ -409,6 +410,18 @@ namespace Verse
         private readonly List<object> selected = new List<object>();
         public Thing SingleSelectedThing => selected.Count == 1 ? selected[0] as Thing : null;
         public void Select(object obj) { if (!selected.Contains(obj)) selected.Add(obj); }
+
+        /// <summary>The player's right-click on a map cell: each selected pawn the player may command there walks to it; the others are refused.</summary>
+        public void OrderSelectedTo(IntVec3 cell)
+        {
+            foreach (Pawn p in selected.OfType<Pawn>())
+            {
+                if (p.Drafted && (p.IsColonistPlayerControlled || p.IsColonyMech && MechanitorUtility.InMechanitorCommandRange(p, cell)))
+                    p.jobs.TryTakeOrderedJob(JobMaker.MakeJob(JobDefOf.Goto, cell));
+                else
+                    Messages.Message($"{p.LabelShort} cannot be ordered there.", MessageTypeDefOf.RejectInput, false);
+            }
+        }
     }
 
     public class Message

@@ -1,3 +1,4 @@
+using System.Linq;
 using RimWorld;
 using Verse;
 using Xunit;
@@ -58,18 +59,25 @@ namespace ProtossMech.Tests
         }
 
         [Fact]
-        public void TheIgnoreRangeCompPutsEveryTargetInCommandRange()
+        public void TheMoveOrderReachesRangeIgnoringMechsAndDraftedNovasOnly()
         {
             Host.NewGame();
             Pawn mechanitor = Host.Mechanitor(5, 5);
-            Pawn ignoring = Host.Spawn("PMP_Disruptor", Faction.OfPlayer, 6, 5);
-            Pawn plain = Host.Spawn("PMP_Purifier", Faction.OfPlayer, 7, 5);
+            Pawn ignoring = Host.Spawn("PMP_Disruptor", Faction.OfPlayer, 6, 5), plain = Host.Spawn("PMP_Purifier", Faction.OfPlayer, 7, 5);
+            Pawn nova = Host.Spawn("PMP_PurificationNova", Faction.OfPlayer, 8, 5), idle = Host.Spawn("PMP_PurificationNova", Faction.OfPlayer, 9, 5);
             ignoring.GetComp<CompOverseerSubject>().ConnectTo(mechanitor);
             plain.GetComp<CompOverseerSubject>().ConnectTo(mechanitor);
-            var far = new LocalTargetInfo(new IntVec3(55, 0, 55));
-            Assert.True(MechanitorUtility.InMechanitorCommandRange(ignoring, far));
-            Assert.False(MechanitorUtility.InMechanitorCommandRange(plain, far));
-            Assert.True(MechanitorUtility.InMechanitorCommandRange(plain, new IntVec3(20, 0, 5)));
+            foreach (Pawn p in new[] { ignoring, plain, nova, idle }) Find.Selector.Select(p);
+            foreach (Pawn p in new[] { ignoring, plain, nova }) p.drafter.Drafted = true;
+            int messages = Messages.liveMessages.Count;
+
+            var far = new IntVec3(55, 0, 55);
+            Find.Selector.OrderSelectedTo(far);
+            Assert.Equal(far, ignoring.jobs.curJob.targetA.Cell);
+            Assert.Equal(far, nova.jobs.curJob.targetA.Cell);
+            Assert.Null(plain.jobs.curJob);
+            Assert.Null(idle.jobs.curJob);
+            Assert.Equal(new[] { "Purifier cannot be ordered there.", "Purification nova cannot be ordered there." }, Messages.liveMessages.Skip(messages).Select(m => m.text));
         }
     }
 }
