@@ -67,6 +67,13 @@ namespace ProtossMech
             base.PostDeSpawn(map, mode);
         }
 
+        public override void CompTick()
+        {
+            base.CompTick();
+            // Pawns get no rare ticks, so the check runs from the normal tick every 250 ticks.
+            if (parent.IsHashIntervalTick(250)) CompTickRare();
+        }
+
         public override void CompTickRare()
         {
             base.CompTickRare();

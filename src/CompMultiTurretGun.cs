@@ -15,7 +15,8 @@ public class TurretProperties
 
     public ThingDef turretDef; // 炮塔武器ThingDef
     /// <summary>
-    /// Given in seconds. It is used per unit in place of the weapon's own warmup, which is zeroed.
+    /// Given in seconds. It is used per unit in place of the weapon's own warmup, which is zeroed
+    /// on the unit's copy of the verb properties.
     /// </summary>
     public float warmupTime = 0f; // 该炮塔的预热时间，默认为0秒
 }
@@ -192,6 +193,9 @@ public class CompMultiTurretGun : ThingComp, IAttackTargetSearcher
             if (unit.verb is not null)
             {
                 // 将武器自身的预热时间清零，预热由炮塔单元按TurretProperties中的值处理
+                // The verb gets its own copy of the weapon's verb properties, so the shared def
+                // keeps its warmup for every other user of the weapon.
+                unit.verb.verbProps = Gen.MemberwiseClone(unit.verb.verbProps);
                 unit.verb.verbProps.warmupTime = 0f;
             }
 
@@ -407,8 +411,9 @@ public class CompMultiTurretGun : ThingComp, IAttackTargetSearcher
                 if (unit.verb is not null)
                 {
                     unit.verb.caster = parent; // 设置施法者为炮塔所在的 Pawn
-                    // Warmup is zeroed again on the rebuilt verb so the unit countdown stays the
-                    // only delay.
+                    // Warmup is zeroed again on a copy for the rebuilt verb so the unit countdown
+                    // stays the only delay.
+                    unit.verb.verbProps = Gen.MemberwiseClone(unit.verb.verbProps);
                     unit.verb.verbProps.warmupTime = 0f;
                 }
             }

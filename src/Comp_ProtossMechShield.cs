@@ -64,8 +64,8 @@ namespace ProtossMech
 
             if (PawnOwner == null || PawnOwner.Dead) return;
 
-            // 不伤害生命的伤害不由护盾处理
-            if (!dinfo.Def.harmsHealth)
+            // Damage that does not harm health passes the shield, except EMP, which breaks it below.
+            if (!dinfo.Def.harmsHealth && dinfo.Def != DamageDefOf.EMP)
             {
                 return;
             }
@@ -260,6 +260,8 @@ namespace ProtossMech
             base.ExposeData();
             Scribe_Values.Look(ref enableOverheat, "EnableOverheat", false);
             Scribe_Collections.Look(ref hediffAllowDict, "hediffAllowDict", LookMode.Value, LookMode.Value);
+            // A settings file without the filter loads it as null; it starts empty instead.
+            hediffAllowDict ??= new Dictionary<string, bool>();
         }
     }
 }

@@ -6,9 +6,12 @@ namespace ProtossMech
     /// <summary>
     /// Display only. The shield field must be set before the gizmo is drawn.
     /// </summary>
+    [StaticConstructorOnStartup]
     public class Gizmo_ProtossMechShieldStatus : Gizmo
     {
         public ProtossMechShield shield;
+        // Made once at startup and shared by every draw.
+        private static readonly Texture2D BarTex = SolidColorMaterials.NewSolidColorTexture(Color.grey);
 
         public override float GetWidth(float maxWidth)
         {
@@ -28,7 +31,7 @@ namespace ProtossMech
             // Not clamped. For example, 30 of 120 energy fills a quarter of the bar.
             float fillPercent = shield.Energy / shield.EnergyMax;
             // 使用纯灰色作为填充
-            Widgets.FillableBar(barRect, fillPercent, SolidColorMaterials.NewSolidColorTexture(Color.grey));
+            Widgets.FillableBar(barRect, fillPercent, BarTex);
 
             Text.Font = GameFont.Small;
             Rect countRect = new Rect(barRect.x, barRect.y + 2f, barRect.width, barRect.height);

@@ -3,8 +3,12 @@ using Verse;
 
 namespace ProtossMech
 {
+    [StaticConstructorOnStartup]
     public class Gizmo_PurifierCooldownStatus : Gizmo
     {
+        // Made once at startup and shared by every draw.
+        private static readonly Texture2D BarTex = SolidColorMaterials.NewSolidColorTexture(new Color(1f, 0.6f, 0.2f));
+
         /// <summary>
         /// Both values are in ticks and are set by whoever shows the gizmo.
         /// </summary>
@@ -31,9 +35,8 @@ namespace ProtossMech
             // For example, 1500 of 6000 ticks gives 0.25. The bar then shows 0.75, the share of
             // cooldown still left.
             float fillPercent = Mathf.Clamp01(cooldownTicksCurrent / cooldownTicksMax);
-            Color barColor = new Color(1f, 0.6f, 0.2f);
             // 使用浅橘色填充条满（1 - 当前冷却比例）
-            Widgets.FillableBar(barRect, 1f - fillPercent, SolidColorMaterials.NewSolidColorTexture(barColor));
+            Widgets.FillableBar(barRect, 1f - fillPercent, BarTex);
 
             Text.Font = GameFont.Small;
             Rect countRect = new Rect(barRect.x, barRect.y + 2f, barRect.width, barRect.height);

@@ -18,8 +18,8 @@ namespace ProtossMech
         public override void PreOpen()
         {
             base.PreOpen();
-            // The list is built once per opening. Mechs that spawn or die while the window is open
-            // appear only after reopening.
+            // The list is built once per opening. Mechs that spawn while the window is open appear
+            // only after reopening; mechs that die or leave the map drop out as it draws.
             RefreshControllableMechs();
         }
 
@@ -37,6 +37,7 @@ namespace ProtossMech
 
         public override void DoWindowContents(Rect inRect)
         {
+            controllableMechs.RemoveAll(m => !m.Spawned);
             // Each row takes 50 px. The 16 px less width leaves room for the scroll bar.
             var scrollRect = new Rect(0f, 0f, inRect.width - 16f, controllableMechs.Count * 50f);
             Widgets.BeginScrollView(inRect, ref scrollPosition, scrollRect);
@@ -75,7 +76,8 @@ namespace ProtossMech
             // set after targeting.
             WarpTargetingState.IsTargetingForWarp = true;
 
-            TargetingParameters tp = new TargetingParameters { canTargetLocations = true, canTargetSelf = false, canTargetPawns = false, canTargetBuildings = false, };
+            // Only a standable cell can be picked, so a mech is never warped into a wall.
+            TargetingParameters tp = new TargetingParameters { canTargetLocations = true, canTargetSelf = false, canTargetPawns = false, canTargetBuildings = false, validator = (TargetInfo t) => t.Cell.Standable(t.Map), };
 
             Find.Targeter.BeginTargeting(tp, (LocalTargetInfo target) =>
             {

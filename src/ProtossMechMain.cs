@@ -160,11 +160,11 @@ namespace ProtossMech
                 Settings.hediffAllowDict = new Dictionary<string, bool>();
             }
 
-            // Default whitelist entries are written as true on every draw. This puts them in the
-            // dictionary that IsHediffAllowed reads first.
+            // Default whitelist entries with no entry yet are written as true, so a user's untick
+            // of one is kept. This puts them in the dictionary that IsHediffAllowed reads first.
             foreach (var def in DefaultAllowedHediffs)
             {
-                Settings.hediffAllowDict[def] = true;
+                Settings.hediffAllowDict.TryAdd(def, true);
             }
 
             // 顶部（设置包括数值还有过滤硬化伤害）

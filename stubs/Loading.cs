@@ -311,7 +311,7 @@ namespace Verse
             if (made) return;
             made = true;
             core = new ModContentPack(null, "Core", "core");
-            DamageDefOf.EMP = Make<DamageDef>("EMP");
+            DamageDefOf.EMP = Make<DamageDef>("EMP", d => d.harmsHealth = false);
             DamageDefOf.Bomb = Make<DamageDef>("Bomb");
             DamageDefOf.Blunt = Make<DamageDef>("Blunt");
             DamageDefOf.Extinguish = Make<DamageDef>("Extinguish", d => d.harmsHealth = false);

@@ -78,6 +78,8 @@ namespace Verse
         public IntVec3 cell;
         public Map map;
         public TargetInfo(IntVec3 cell, Map map) { this.cell = cell; this.map = map; }
+        public IntVec3 Cell => cell;
+        public Map Map => map;
     }
 
     public class BodyPartRecord { }
@@ -286,7 +288,8 @@ namespace Verse
                 if (!Spawned) break;
                 c.CompTick();
             }
-            if (Spawned && this.IsHashIntervalTick(250))
+            // Pawns take normal ticks only, as in the host; other things also tick rarely.
+            if (Spawned && !(this is Pawn) && this.IsHashIntervalTick(250))
                 foreach (ThingComp c in AllComps.ToList()) c.CompTickRare();
         }
 
@@ -591,6 +594,7 @@ namespace Verse
 
     public static class Gen
     {
+        public static T MemberwiseClone<T>(T obj) => (T)typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(obj, null);
         public static Vector3 RandomHorizontalVector(float max) => new Vector3(Rand.Range(-max, max), 0f, Rand.Range(-max, max));
     }
 

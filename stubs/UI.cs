@@ -361,11 +361,13 @@ namespace Verse
         public bool canTargetSelf;
         public bool canTargetPawns = true;
         public bool canTargetBuildings = true;
+        public Predicate<TargetInfo> validator;
 
         public static TargetingParameters ForAttackAny() => new TargetingParameters { canTargetPawns = true, canTargetBuildings = true };
 
         public bool CanTarget(LocalTargetInfo t) =>
-            t.HasThing ? (t.Thing is Pawn ? canTargetPawns : canTargetBuildings) : canTargetLocations && t.Cell.IsValid;
+            (t.HasThing ? (t.Thing is Pawn ? canTargetPawns : canTargetBuildings) : canTargetLocations && t.Cell.IsValid)
+            && (validator == null || validator(new TargetInfo(t.Cell, Find.CurrentMap)));
     }
 
     /// <summary>Map targeting: a run picks with ClickTarget, or cancels with StopTargeting.</summary>

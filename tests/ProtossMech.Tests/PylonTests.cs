@@ -61,6 +61,8 @@ namespace ProtossMech.Tests
             Find.WindowStack.Add(DefDatabase<MainButtonDef>.GetNamed("PMP_Warp").TabWindow);
             Host.Frame();
             Host.Click("Warp");
+            Host.SpawnThing("Granite", 42, 42);
+            Assert.False(Find.Targeter.ClickTarget(new IntVec3(42, 0, 42)));
             Find.Targeter.ClickTarget(new IntVec3(5, 0, 45));
             Assert.Equal(new IntVec3(45, 0, 45), mech.Position);
             Assert.Equal(MessageTypeDefOf.RejectInput, Messages.liveMessages.Last().def);
@@ -70,6 +72,10 @@ namespace ProtossMech.Tests
             Host.Click("Warp");
             Find.Targeter.StopTargeting();
             Assert.False(WarpTargetingState.IsTargetingForWarp);
+
+            Find.WindowStack.Add(DefDatabase<MainButtonDef>.GetNamed("PMP_Warp").TabWindow);
+            mech.Kill(null);
+            Assert.DoesNotContain("Sentry", Host.Frame());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using RimWorld;
 using Verse;
 using Xunit;
 
@@ -22,6 +23,7 @@ namespace ProtossMech.Tests
 
             labels = Host.Click("Hediff Filter");
             Assert.Contains("Steadfast [X]", labels);
+            Assert.Contains("Steadfast [ ]", Host.Click("Steadfast"));
             labels = Host.Click("All");
             Assert.Contains("Core", labels);
             labels = Host.Click("Core");
@@ -33,7 +35,21 @@ namespace ProtossMech.Tests
 
             var read = LoadedModManager.ReadModSettings<ProtossMechSetting>(Host.Pack.PackageId, nameof(ProtossMechMain));
             Assert.True(read.hediffAllowDict["Flu"]);
+            Assert.False(read.hediffAllowDict["PMP_Virtue"]);
             Assert.Equal(!overheat, read.enableOverheat);
+        }
+
+        [Fact]
+        public void ASettingsFileWithoutTheFilterStillLetsTheShieldCheckHediffs()
+        {
+            Host.NewGame();
+            ProtossMechSetting current = ProtossMechMain.Settings;
+            LoadedModManager.WriteModSettings(Host.Pack.PackageId, nameof(ProtossMechMain), new ProtossMechSetting { hediffAllowDict = null });
+            ProtossMechMain.Settings = LoadedModManager.ReadModSettings<ProtossMechSetting>(Host.Pack.PackageId, nameof(ProtossMechMain));
+            Pawn mech = Host.Spawn("PMP_Disruptor", Faction.OfPlayer, 10, 10);
+            try { mech.health.AddHediff(HediffDef.Named("Flu")); }
+            finally { ProtossMechMain.Settings = current; }
+            Assert.False(mech.health.hediffSet.HasHediff(HediffDef.Named("Flu")));
         }
 
         [Fact]

@@ -53,7 +53,11 @@ namespace ProtossMech.Tests
         [Fact]
         public void WarmupThenCooldownSetTheFiringRhythm()
         {
+            VerbProperties shared = ThingDef.Named("PMP_TurretGun_Long").Verbs[0];
+            shared.warmupTime = 3f;
             var (_, _, enemy) = Setup(28);
+            Assert.Equal(3f, shared.warmupTime);
+            shared.warmupTime = 0f;
             Host.Tick(59);
             Assert.Equal(100f, enemy.health.HitPoints);
             Host.Tick(1);
