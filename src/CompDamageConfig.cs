@@ -2,8 +2,6 @@ using Verse;
 
 namespace ProtossMech
 {
-    using Verse;
-
     public class CompProperties_DamageConfig : CompProperties
     {
         public DamageDef damageDef;

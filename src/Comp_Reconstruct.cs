@@ -63,8 +63,8 @@ namespace ProtossMech
             // 如果 used = false，说明可用，填满进度条
             int ticksPassed = Find.TickManager.TicksGame - lastUsedTick;
             // The bar is full when ready. During cooldown it fills from 0 toward cooldownTicks.
-            float cooldownCurrent = used ? (float)ticksPassed : (float)Props.cooldownTicks;
-            float cooldownMax = (float)Props.cooldownTicks;
+            float cooldownCurrent = used ? ticksPassed : Props.cooldownTicks;
+            float cooldownMax = Props.cooldownTicks;
 
             // 2. 绘制状态条
             yield return new Gizmo_PurifierCooldownStatus

@@ -47,7 +47,7 @@ namespace ProtossMech
             if (__instance.Faction == Faction.OfPlayer && __instance.IsPurificationNova())
             {
                 // 允许操作机械的征召按钮
-                Gizmo gizmo = new Command_Toggle
+                Command_Toggle gizmo = new Command_Toggle
                 {
                     hotKey = KeyBindingDefOf.Command_ColonistDraft,
                     isActive = (() => __instance.Drafted),
@@ -70,7 +70,7 @@ namespace ProtossMech
                 };
                 // A downed nova still sees the button, but disabled with the reason shown.
                 if (__instance.Downed) gizmo.Disable("IsIncapped".Translate(__instance.LabelShort, __instance));
-                ((Command_Toggle)gizmo).tutorTag = __instance.Drafted ? "Undraft" : "Draft";
+                gizmo.tutorTag = __instance.Drafted ? "Undraft" : "Draft";
                 yield return gizmo;
             }
         }

@@ -38,7 +38,7 @@ namespace ProtossMech
                     continue;
 
                 // Walls are spawned without a faction.
-                Thing wall = GenSpawn.Spawn(ThingDef.Named("ForceFieldWall"), targetCell, map);
+                GenSpawn.Spawn(ThingDef.Named("ForceFieldWall"), targetCell, map);
                 FleckMaker.ThrowDustPuffThick(targetCell.ToVector3Shifted(), map, Rand.Range(1.5f, 3f), new Color(0.5f, 0.8f, 1.2f, 1f));
             }
 
