@@ -334,7 +334,7 @@ public class CompMultiTurretGun : ThingComp, IAttackTargetSearcher
             // 确保每个炮塔的渲染属性都存在
             if (unit.renderProps is not null)
             {
-                // 在这里修改，创建 PawnRenderNode_MultiTurretGun 实例
+                // 创建 PawnRenderNode_MultiTurretGun 实例
                 var node = new PawnRenderNode_MultiTurretGun(ParentPawn, unit.renderProps,
                     ParentPawn.Drawer.renderer.renderTree)
                 {
